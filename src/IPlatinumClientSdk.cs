@@ -2,9 +2,7 @@ using System;
 using System.Threading.Tasks;
 using System.Threading;
 using Torritix.TechHub.Common;
-using Torritix.TechHub.Common.HealthStatus;
 using Torritix.TechHub.Common.PluginInterfaces.Transmission;
-using Torritix.TechHub.Sdk.Common.HealthStatus;
 using Torritix.TechHub.Sdk.Common.Identifiers;
 
 namespace Torritix.DTM.Client.Platinum
