@@ -153,7 +153,7 @@ namespace Torritix.DTM.Client.Platinum
         public void OnStartPlugin()
         {
             // The proxy is created before the handler plugin is necessarily loaded; it resolves
-            // the target when the plugin manager reports the handler started.
+            // the target at once if the handler is there, else when the plugin manager reports it started.
             _clientRequestHandler = CreateRemotePluginProxy();
         }
 

@@ -34,13 +34,18 @@ namespace Torritix.DTM.Client.Platinum
 		{
 			var proxy = Create<TService, RemotePluginProxy >();
 			var me = (RemotePluginProxy)(object)proxy;
-			// we do not set up any handlers for situations where the service may not have been ready when the plugin
-			// (this) was ready - off into unknown territory 
+			// a service that starts later is found when the plugin manager reports it started; one that is
+			// already there is found below, with its condition watched the same way
 			agent.PluginManager.PluginsStarted += me.PluginManager_PluginsStarted;
 
 			me._pluginType = typeof(TService);
 			me._agent = agent;
-			agent.PluginManager.FindPluginByType<TService>(PluginResolution.RequiresPlugin);
+			me._service = agent.PluginManager.FindPluginByType<TService>(PluginResolution.RequiresPlugin);
+			if( me._service is IFrameworkPluginConditionNotification p )
+			{
+				p.PluginConditionChangeHandler += me.Condition_PluginConditionChangeHandler;
+				me.Condition_PluginConditionChangeHandler( p, EventArgs.Empty );
+			}
 			return proxy;
 		}
 
@@ -160,7 +165,8 @@ namespace Torritix.DTM.Client.Platinum
 			// then fails with "Service not available." after the timeout.
 			if( _service is IFrameworkPluginConditionNotification p )
 			{
-				// subscribe to notifications
+				// subscribe to notifications, once, though Create may have subscribed already
+				p.PluginConditionChangeHandler -= Condition_PluginConditionChangeHandler;
 				p.PluginConditionChangeHandler += Condition_PluginConditionChangeHandler;
 				// and do an initial query for state because we might have missed notifications as the
 				// service was coming online.

@@ -177,5 +177,23 @@ namespace Torritix.DTM.Client.Platinum.Tests
             _handler.OnStartPlugin();
             Assert.Equal(TransmissionPhase.Queued, (await _sdk.GetTransmissionStatusAsync(id)).Phase);
         }
+
+        [Fact]
+        public async Task Proxy_FindsAHandlerThatStartedBeforeThePluginDid()
+        {
+            var agent = new Agent("Later Host", "1.0.0");
+            agent.PluginManager.Add(_handler);
+            agent.PluginManager.StartPlugins();
+            var sdk = new PlatinumClientSdk(agent);
+            sdk.OnStartPlugin();
+
+            using (var cts = new CancellationTokenSource(TimeSpan.FromSeconds(1)))
+            {
+                await sdk.InitializeAsync(AppId, cts.Token);
+            }
+
+            var id = await sdk.HeartbeatAsync(Classification);
+            Assert.Equal(id, Assert.Single(_handler.Records).Status.TransmissionId);
+        }
     }
 }
