@@ -165,7 +165,7 @@ namespace Torritix.DTM.Client.Platinum
 			// then fails with "Service not available." after the timeout.
 			if( _service is IFrameworkPluginConditionNotification p )
 			{
-				// subscribe to notifications, once, though Create may have subscribed already
+				// subscribe to notifications
 				p.PluginConditionChangeHandler -= Condition_PluginConditionChangeHandler;
 				p.PluginConditionChangeHandler += Condition_PluginConditionChangeHandler;
 				// and do an initial query for state because we might have missed notifications as the
