@@ -38,13 +38,13 @@ namespace Torritix.DTM.Client.Platinum
     public class PlatinumClientSdk : IPlatinumClientSdk, IAgentPlugin, IFrameworkPlugin
     {
         /// <summary>
-        /// Must stay equal to PluginInformation.Id and Version, which the plugin attributes use;
-        /// these copies feed GetAgentPluginInfo and the configuration.
+        /// Id and Version are PluginInformation's, which the plugin attributes use; these feed
+        /// GetAgentPluginInfo and the configuration.
         /// </summary>
         private const string PluginName = "Platinum Transmission Client SDK";
         private const string PluginDescription = "Routes Platinum transmission requests from clients";
-        private const string PluginId = "{42634013-56b7-49ee-a4d6-15f8b83185bb}";
-        private const string PluginVersion = "1.0.0";
+        private const string PluginId = PluginInformation.Id;
+        private const string PluginVersion = PluginInformation.Version;
 
         private readonly IAgent _agent;
         /// <summary>
