@@ -180,8 +180,7 @@ namespace Torritix.DTM.Client.Platinum
 			{
 				// The state is re-queried rather than taken from the event args, which carry no
 				// condition.
-				var state = await p.CurrentConditionAsync().ConfigureAwait( false );
-				_serviceState = state;
+				_serviceState = await p.CurrentConditionAsync().ConfigureAwait( false );
 			}
 		}
 	}
